@@ -109,7 +109,7 @@ namespace LeagueManager.Models
 								  select new GameRanking
 								  {
 									  Game = activegame,
-									  Member = new MemberRanking
+									  Player = new MemberRanking
 									  {
 										  Name = m.Name,
 										  WinCount = results.Where(win => m.ID == win.Winner && win.Tied == false).Count(),
@@ -117,7 +117,7 @@ namespace LeagueManager.Models
 										  TieCount = results.Where(win => m.ID == win.Winner && win.Tied == true).Count() + results.Where(loss => m.ID == loss.Loser && loss.Tied == true).Count()
 									  },
 								  })
-								  .OrderBy(r => r.Game.Name).ThenByDescending(r => r.Member.WinCount).ThenBy(r => r.Member.LossCount).ThenBy(r => r.Member.TieCount).ThenBy(r => r.Member.Name));
+								  .OrderBy(r => r.Game.Name).ThenByDescending(r => r.Player.WinCount).ThenBy(r => r.Player.LossCount).ThenBy(r => r.Player.TieCount).ThenBy(r => r.Player.Name));
 			}
 			return rankings;
 		}

@@ -7,6 +7,9 @@ namespace LeagueManager.Reports
 {
     class TextReport
     {
+        // One repository for the process; a test gives it one on its own database.
+        internal static MembershipRepository MembershipRepository = new MembershipRepository();
+
         public static string GenerateOverallReport()
         {
             StringBuilder sb = new StringBuilder();
