@@ -24,8 +24,6 @@ namespace LeagueManager.Tests
 				command.CommandText = File.ReadAllText("Membership.sql");
 				command.ExecuteNonQuery();
 			}
-			// SaveMember and AddGame need a context that another call has made.
-			Repository.AllMembers();
 		}
 
 		protected Member AddMember(string name)
@@ -45,6 +43,13 @@ namespace LeagueManager.Tests
 		protected void AddResult(Game game, Member winner, Member loser, DateTime date, bool tied = false, bool sanctioned = false)
 		{
 			Repository.AddResult(new GameResult { Game = game, WinningMember = winner, LosingMember = loser, ReportedDate = date, Tied = tied, SanctionedGame = sanctioned });
+		}
+
+		protected static void AddStanding(Member member, int year, int month, int level, int points)
+		{
+			var dc = new MembershipDataContext();
+			dc.LeagueStandings.InsertOnSubmit(new LeagueStanding { MemberID = member.ID, Year = year, Month = month, Level = level, CurrentPoints = points });
+			dc.SubmitChanges();
 		}
 	}
 }

@@ -124,6 +124,7 @@ namespace LeagueManager.Models
 
 		public IList<LeagueRanking> AllPlayersRankedByLeaguePoints(int year, int month)
 		{
+			EnsureContext();
 			var results = from r in dc.LeagueStandings
 						  where r.Year == year && r.Month == month
 						  orderby r.Level descending, r.CurrentPoints descending
@@ -163,6 +164,7 @@ namespace LeagueManager.Models
 			var players = (from s in dc.LeagueStandings
 						   orderby s.Year descending, s.Month descending, s.CurrentPoints descending, s.MemberID descending
 						   select s.MemberID)
+						   .AsEnumerable()
 						   .Distinct()
 						   .ToList<int>();
 
@@ -205,6 +207,8 @@ namespace LeagueManager.Models
 			{
 				throw new ArgumentException("Month must be between 1 and 12");
 			}
+
+			EnsureContext();
 
 			// For January, the previous month is December of the year before.
 			int prevmonth = month - 1;
@@ -434,6 +438,7 @@ namespace LeagueManager.Models
 
 		public IEnumerable<LeagueProStanding> AllPlayersRankedByProPoints(int year)
 		{
+			EnsureContext();
 			var standings = dc.LeagueProStandings.Where(l => l.Year == year);
 			var results = from r in standings
 						  orderby r.ProPoints descending
@@ -450,12 +455,14 @@ namespace LeagueManager.Models
 
 		public void RemoveGameResults(IList<long> gameIDs)
 		{
-			dc.GameResults.DeleteAllOnSubmit(dc.GameResults.Where(g => gameIDs.Contains(g.ID)));
+			EnsureContext();
+			dc.GameResults.DeleteAllOnSubmit(dc.GameResults.Where(g => Enumerable.Contains(gameIDs, g.ID)));
 			dc.SubmitChanges();
 		}
 
 		public void SaveMember(Member member)
 		{
+			EnsureContext();
 			// only insert new members that have a name
 			if (!dc.Members.Contains(member) &&
 				!string.IsNullOrEmpty(member.Name))
@@ -467,6 +474,7 @@ namespace LeagueManager.Models
 
 		public object GameResultsForMember(Member member)
 		{
+			EnsureContext();
 			return (from g in dc.Games
 					select new
 					{
@@ -478,6 +486,7 @@ namespace LeagueManager.Models
 
 		public void SetFavoriteGamesFor(Member member, IEnumerable<Game> games)
 		{
+			EnsureContext();
 			// The deletes and new favourites are only queued; nothing is saved until SaveChanges.
 			dc.MemberFavouriteGames.DeleteAllOnSubmit(dc.MemberFavouriteGames.Where(mfg => mfg.MemberID == member.ID));
 			foreach (var game in games)
@@ -490,6 +499,7 @@ namespace LeagueManager.Models
 
 		public void IssueMembershipNumber(Member member, string number)
 		{
+			EnsureContext();
 			// Only numbers already saved are checked; two unsaved members can be queued with the
 			// same number.
 			if (dc.MembershipNumbers.Where(n => n.Number == number).Count() > 0)
@@ -512,12 +522,14 @@ namespace LeagueManager.Models
 
 		public void AddGame(Game game)
 		{
+			EnsureContext();
 			dc.Games.InsertOnSubmit(game);
 			dc.SubmitChanges();
 		}
 
 		public void SaveChanges()
 		{
+			EnsureContext();
 			dc.SubmitChanges();
 		}
 
