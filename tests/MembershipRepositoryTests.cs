@@ -180,7 +180,7 @@ namespace LeagueManager.Tests
 		[Fact]
 		public void SeedLevelsFillsLevelsFromTheTop()
 		{
-			var names = new[] { "Ann", "Bob", "Cy", "Dee", "Eve" };
+			var names = new[] { "Ann", "Bob", "Cy", "Dee", "Eve", "Fin", "Gus" };
 			var members = names.Select(AddMember).ToArray();
 			var chess = AddGame("Chess");
 			AddResult(chess, members[3], members[4], DateTime.Today, sanctioned: true);
@@ -188,7 +188,8 @@ namespace LeagueManager.Tests
 
 			Repository.SeedLevels(2, 3);
 
-			Assert.Equal("Dee 2 0, Cy 2 0, Eve 1 0, Bob 1 0",
+			// Every player left over after the levels above goes on the bottom one.
+			Assert.Equal("Dee 2 0, Cy 2 0, Eve 1 0, Bob 1 0, Gus 0 0, Fin 0 0, Ann 0 0",
 				Levels(new MembershipRepository().AllPlayersRankedByLeaguePoints(DateTime.Now.Year, DateTime.Now.Month)));
 		}
 

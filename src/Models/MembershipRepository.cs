@@ -188,14 +188,11 @@ namespace LeagueManager.Models
 				dc.LeagueStandings.InsertOnSubmit(s);
 
 				playersonthislevel--;
-				if (playersonthislevel == 0)
+				// the bottom level (0) takes every player left over
+				if (playersonthislevel == 0 && level > 0)
 				{
 					playersonthislevel = playersPerLevel;
 					level--;
-					if (level == 0)
-					{
-						break;
-					}
 				}
 			}
 			dc.SubmitChanges();
