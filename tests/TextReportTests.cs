@@ -57,7 +57,7 @@ namespace LeagueManager.Tests
 			Repository.UpdateStandingsForMonth(DateTime.Now.Year, 1);
 
 			// Level 0 plus the level winner's bonus of 5 and the runner-up's of 3.
-			Assert.Equal("1.\tLevel Ann \t Points 5\r\n2.\tLevel Bob \t Points 3\r\n", TextReport.GenerateLeagueProPointReport());
+			Assert.Equal("1.\tAnn \t Points 5\r\n2.\tBob \t Points 3\r\n", TextReport.GenerateLeagueProPointReport());
 		}
 	}
 }

@@ -102,7 +102,7 @@ namespace LeagueManager.Reports
             foreach (var rank in MembershipRepository.AllPlayersRankedByProPoints(DateTime.Now.Year))
             {
                 sb.Append(n);
-                sb.Append(".\tLevel ");
+                sb.Append(".\t");
                 sb.Append(rank.Member.Name);
                 sb.Append(" \t Points ");
                 sb.Append(rank.ProPoints);
