@@ -544,6 +544,7 @@ namespace LeagueManager.Models
 				dc = new MembershipDataContext();
 			}
 			mutex.ReleaseMutex();
+			mutex.Dispose();
 		}
 
 		private void SetStandingsAfterGame(Dictionary<Member, LeagueStanding> standings, Member currentMember, int points, int year, int month)
